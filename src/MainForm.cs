@@ -121,7 +121,10 @@ namespace Ralbevio.AppLife.Update.MakeUpdate.UI.UpdateLogViewer {
 
 			mChannel = new IpcServerChannel("UpdateLogViewer");
 			ChannelServices.RegisterChannel(mChannel, false);
-			RemotingConfiguration.RegisterWellKnownServiceType(typeof(Communicator), "Communicator", WellKnownObjectMode.SingleCall);
+			// The service stays registered for the process; only the channel goes with the window.
+			if (RemotingConfiguration.GetRegisteredWellKnownServiceTypes().Length == 0) {
+				RemotingConfiguration.RegisterWellKnownServiceType(typeof(Communicator), "Communicator", WellKnownObjectMode.SingleCall);
+			}
 			Communicator.ShowMessageReceived += communicator_ShowMessageReceived;
 			Communicator.CloseMessageReceived += communicator_CloseMessageReceived;
 		}
