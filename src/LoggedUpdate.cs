@@ -45,11 +45,10 @@ namespace Ralbevio.AppLife.Update.MakeUpdate.UI.UpdateLogViewer {
 			mLogText = logText;
 
 			List<Int32> lineIndexes = new List<Int32>();
-			for (Int32 start = 0; start < logText.Length; start = logText.IndexOf('\n', start) + 1) {
+			for (Int32 start = 0; start < logText.Length; ) {
 				lineIndexes.Add(start);
-				if (logText.IndexOf('\n', start) < 0) {
-					break;
-				}
+				Int32 next = logText.IndexOf('\n', start);
+				start = next < 0 ? logText.Length : next + 1;
 			}
 			mLineIndexes = lineIndexes.ToArray();
 
