@@ -198,8 +198,6 @@ namespace Ralbevio.AppLife.Update.MakeUpdate.UI.UpdateLogViewer {
 				// defaults rather than an error.
 				using (FileStream s = File.Open(PreferencesPath, FileMode.Open)) {
 					XmlSerializer xser = new XmlSerializer(typeof(UserPreferences));
-					XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
-					ns.Add(String.Empty, String.Empty);
 					try {
 						// Malformed content surfaces as InvalidOperationException here and is
 						// likewise treated as no file.
